@@ -309,10 +309,10 @@ namespace BelvaVex
             int modNameSize = 100;
             int sysVerSize = 4;
             int userVerSize = 100;
-            // Paths are passed as code page 932 bytes for the ANSI native call. The arrays carry
-            // no terminating zero.
-            byte[] tempPath = System.Text.Encoding.GetEncoding(932).GetBytes(tempFolder);
-            byte[] ispPath = System.Text.Encoding.GetEncoding(932).GetBytes(ispfile);
+            // Paths are passed as code page 932 bytes for the ANSI native call, each ending in a
+            // terminating zero.
+            byte[] tempPath = System.Text.Encoding.GetEncoding(932).GetBytes(tempFolder + "\0");
+            byte[] ispPath = System.Text.Encoding.GetEncoding(932).GetBytes(ispfile + "\0");
             int[] retModCode;
             byte[] retModName;
             int[] retSysVer;

@@ -170,5 +170,23 @@ namespace BelvaVex
         {
             return (this._modelSeries == modelSeries);
         }
+
+        /// <summary>
+        /// ダウンロード可否チェックメソッド（パッケージは同じ機種シリーズのデバイスにのみダウンロードできる）
+        /// </summary>
+        /// <param name="ispModelCode">
+        /// パッケージの機種コード</param>
+        /// <param name="deviceModelCode">
+        /// デバイスの機種コード</param>
+        /// <returns>
+        /// ダウンロード可能時：true　不可時：false</returns>
+        public static bool IsDlAvailable(ulong ispModelCode, ulong deviceModelCode)
+        {
+            DL_HWInfoDefine isp = new DL_HWInfoDefine();
+            DL_HWInfoDefine device = new DL_HWInfoDefine();
+            isp.SetInfo(ispModelCode, "", "");
+            device.SetInfo(deviceModelCode, "", "");
+            return device.ChkModelSeries(isp.ModelSeries);
+        }
     }
 }

@@ -6,7 +6,7 @@ using System.IO;
 using System.IO.Ports;
 using System.Threading;
 using System.Windows.Forms;
-using SyvaNor_Platform;
+using InfoSOSA_Platform;
 
 namespace BelvaVex {
 
@@ -1604,7 +1604,7 @@ public class DlgDownload : System.Windows.Forms.Form{
                 ret = SENDandRECV_RES_DATACHK;
             }
             // モデルコード
-            if(!BelvaVex.IsDlAvailable(UInt64.Parse(sModelCode.Trim(), System.Globalization.NumberStyles.HexNumber), mcode)){
+            if(!DL_HWInfoDefine.IsDlAvailable(UInt64.Parse(sModelCode.Trim(), System.Globalization.NumberStyles.HexNumber), mcode)){
                 this.Invoke(ldlg, new object[]{MessageTable.GetMessage("ERR_52_0003") +
                                                  "[" + mcode.ToString("X16") + "]" +
                                                  "[" + sModelCode.Trim() + "]"});

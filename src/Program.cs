@@ -43,6 +43,18 @@ namespace BelvaVex
             // Must run before any window is created; WinForms rejects this call after that point.
             Application.SetCompatibleTextRenderingDefault(false);
 
+            // 同じファイルから起動したプロセスがあれば、そのウィンドウを前面に出して終了する
+            Process prevProcess = GetPreviousProcess();
+            if (prevProcess != null)
+            {
+                WakeupWindow(prevProcess.MainWindowHandle);
+                return;
+            }
+
+            // 例外ハンドラの登録
+            Application.ThreadException += new ThreadExceptionEventHandler(Application_ThreadException);
+            AppDomain.CurrentDomain.UnhandledException += new UnhandledExceptionEventHandler(Application_UnhandledException);
+
             // SO初期化
             InfoSOSA_Platform.Platform.SoInit();
 
