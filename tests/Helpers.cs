@@ -64,6 +64,9 @@ namespace InfoSOSADL.Tests
             _ui.Invoke(a);
         }
 
+        /// <summary>開いたモーダルダイアログを操作する（true を返すと外す）</summary>
+        public static Func<Form, bool> DialogHandler;
+
         /// <summary>表示されたメッセージボックスの本文（「はい」または OK で閉じた）</summary>
         public static List<string> Messages
         {
@@ -79,6 +82,11 @@ namespace InfoSOSADL.Tests
             {
                 if (!f.GetType().Name.Contains("MessageBox"))
                 {
+                    Func<Form, bool> handler = DialogHandler;
+                    if (handler != null && f.Modal && handler(f))
+                    {
+                        DialogHandler = null;
+                    }
                     continue;
                 }
                 FieldInfo text = f.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
