@@ -102,7 +102,7 @@ namespace InfoSOSADL.Tests
             next.SaveIni();
             Assert.Equal("127.0.0.3", new DL_IniData().IPAdress);
             Assert.Contains("Port=X", File.ReadAllLines(ini));
-            Assert.Single(File.ReadAllLines(ini).Where(l => l.StartsWith("IpAdress=")));
+            Assert.Single(File.ReadAllLines(ini), l => l.StartsWith("IpAdress="));
         }
     }
 }
