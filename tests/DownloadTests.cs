@@ -13,7 +13,7 @@ namespace InfoSOSADL.Tests
     /// <summary>
     /// ダウンロード: デバイスのスタンドインを相手に、プログラム自身のスレッドで行う
     /// </summary>
-    public class DownloadTests
+    public class DownloadTests : AppTest
     {
         const string IS7 = "0700000000000001";
         static string Done

@@ -53,6 +53,11 @@ namespace InfoSOSADL.Tests
             _ui = ui;
         }
 
+        /// <summary>静的コンストラクタを走らせる</summary>
+        public static void Init()
+        {
+        }
+
         /// <summary>UI スレッドで実行する</summary>
         public static T Ui<T>(Func<T> f)
         {
@@ -94,15 +99,10 @@ namespace InfoSOSADL.Tests
                 {
                     _messages.Add(text != null ? (string)text.GetValue(f) : f.Text);
                 }
-                Button yes = f.Controls.OfType<Button>().FirstOrDefault(b => b.DialogResult == DialogResult.Yes || b.DialogResult == DialogResult.OK);
-                if (yes != null)
-                {
-                    yes.PerformClick();
-                }
-                else
-                {
-                    f.DialogResult = DialogResult.OK;
-                }
+                // Mono のメッセージボックスは YesClick / OkClick でボタンの押下を処理する
+                string buttons = f.GetType().GetField("msgbox_buttons", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(f).ToString();
+                MethodInfo click = f.GetType().GetMethod(buttons.StartsWith("Yes") ? "YesClick" : "OkClick", BindingFlags.NonPublic | BindingFlags.Instance);
+                click.Invoke(f, new object[] { f, EventArgs.Empty });
             }
         }
 
@@ -176,6 +176,17 @@ namespace InfoSOSADL.Tests
         {
             DL_DataManage.getInstance().IniData.Connecter = 1;
             DL_DataManage.getInstance().IniData.IPAdress = "127.0.0.1";
+        }
+    }
+
+    /// <summary>
+    /// テストクラスの基底: テストメソッドが（JIT で DL_DataManage の初期化を起こす前に）App を初期化する
+    /// </summary>
+    public abstract class AppTest
+    {
+        protected AppTest()
+        {
+            App.Init();
         }
     }
 

@@ -8,7 +8,7 @@ namespace InfoSOSADL.Tests
     /// <summary>
     /// パッケージの選択: IsPackUtil の代替で展開し、機種名・ユーザバージョン・タイトルを表示する
     /// </summary>
-    public class PackageTests
+    public class PackageTests : AppTest
     {
         [Fact]
         public void APackageIsUnpackedAndEnablesDownload()

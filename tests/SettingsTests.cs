@@ -9,7 +9,7 @@ namespace InfoSOSADL.Tests
     /// <summary>
     /// 通信設定ダイアログと、INI ファイル（KERNEL32 の代替）への保存
     /// </summary>
-    public class SettingsTests
+    public class SettingsTests : AppTest
     {
         static DL_IniData Ini
         {

@@ -8,7 +8,7 @@ namespace InfoSOSADL.Tests
     /// <summary>
     /// 起動: メインウィンドウの文字列が CSV から読まれ、保存された通信設定が表示される
     /// </summary>
-    public class StartTests
+    public class StartTests : AppTest
     {
         [Fact]
         public void MainWindowShowsTextsFromConfigAndTheSavedLink()

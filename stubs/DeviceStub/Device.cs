@@ -59,6 +59,7 @@ namespace DeviceStub
         Resource _current;
         Resource _runtime;
         bool _runtimeReady;
+        volatile bool _progressStopped;
         TcpListener _listener;
 
         /// <summary>ダウンロードモードか</summary>
@@ -114,9 +115,16 @@ namespace DeviceStub
                         return;
                     }
                     client.NoDelay = true;
-                    using (client)
+                    try
                     {
-                        Serve(client.GetStream(), false);
+                        using (client)
+                        {
+                            Serve(client.GetStream(), false);
+                        }
+                    }
+                    catch (Exception e)
+                    {
+                        Log("tcp: " + e.Message);
                     }
                 }
             });
@@ -230,15 +238,42 @@ namespace DeviceStub
                 {
                     replies = frame[0] == 0x80 ? Download(frame) : Host(frame, serial);
                 }
-                foreach (byte[] reply in replies)
+                lock (s)
                 {
-                    s.Write(reply, 0, reply.Length);
+                    s.Write(replies[0], 0, replies[0].Length);
                     s.Flush();
-                    if (replies.Count > 1)
+                }
+                if (replies.Count > 1)
+                {
+                    // 進捗フレームは別スレッドで送り、その間も要求（中止など）を受ける
+                    _progressStopped = false;
+                    Thread progress = new Thread(() => SendProgress(s, replies));
+                    progress.IsBackground = true;
+                    progress.Start();
+                }
+            }
+        }
+
+        /// <summary>
+        /// 消去・書込みの進捗フレームを間隔をあけて送る（中止で止まる）
+        /// </summary>
+        void SendProgress(Stream s, List<byte[]> replies)
+        {
+            try
+            {
+                for (int i = 1; i < replies.Count && !_progressStopped; i++)
+                {
+                    Thread.Sleep(_set.StepDelay);
+                    lock (s)
                     {
-                        Thread.Sleep(_set.StepDelay);
+                        s.Write(replies[i], 0, replies[i].Length);
+                        s.Flush();
                     }
                 }
+            }
+            catch (Exception e)
+            {
+                Log("progress: " + e.Message);
             }
         }
 
@@ -411,7 +446,11 @@ namespace DeviceStub
                     }
                     replies.Add(ack(Ints(no, 0, 0)));
                     break;
-                case 0x2431: case 0x2434: case 0x2531: case 0x2534: case 0x2731: case 0x2734:
+                case 0x2434: case 0x2534: case 0x2734:  // 中止
+                    _progressStopped = true;
+                    replies.Add(ack(new byte[4]));
+                    break;
+                case 0x2431: case 0x2531: case 0x2731:
                     replies.Add(ack(new byte[4]));
                     break;
                 case 0x2435: case 0x2535: case 0x2735:  // 停止
