@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using System.Windows.Forms;
 using BelvaVex;
 using Xunit;
@@ -23,7 +24,7 @@ namespace InfoSOSADL.Tests
                 Assert.True(App.Ui(() => w.Control<Button>("BtnDownload").Enabled));
                 Assert.EndsWith(" - 選択.isp", App.Ui(() => w.Form.Text));
                 string folder = DL_DataManage.getInstance().CompileDataFolder;
-                Assert.Equal(new[] { "00000010.dat", "00000011.dat" }, new[] { Path.GetFileName(Directory.GetFiles(folder, "*.dat")[0]), Path.GetFileName(Directory.GetFiles(folder, "*.dat")[1]) });
+                Assert.Equal(new[] { "00000010.dat", "00000011.dat" }, Directory.GetFiles(folder, "*.dat").Select(Path.GetFileName).OrderBy(n => n));
 
                 // パッケージでないファイルではダウンロードできない
                 string notIsp = Path.Combine(App.Temp, "packages", "not.isp");
