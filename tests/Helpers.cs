@@ -127,11 +127,6 @@ namespace InfoSOSADL.Tests
             return (T)target.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static).GetValue(target);
         }
 
-        public static void SetField(object target, string name, object value)
-        {
-            target.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static).SetValue(target, value);
-        }
-
         /// <summary>
         /// パッケージ (.isp) を作る。リソースは (コード, サイズ, 種) で、内容は種から作る
         /// </summary>
