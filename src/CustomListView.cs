@@ -228,11 +228,13 @@ namespace BelvaVex
             // Only left clicks, whether real or synthesized by MoveCell, update the column.
             if (e.Button != System.Windows.Forms.MouseButtons.Left)
             {
+                base.OnMouseClick(e);
                 return;
             }
 
             if (this.SelectedItems.Count == 0)
             {
+                base.OnMouseClick(e);
                 return;
             }
 
@@ -310,8 +312,11 @@ namespace BelvaVex
             catch
             {
             }
-
-            base.OnSelectedIndexChanged(e);
+            finally
+            {
+                // 選択が空になった場合も SelectedIndexChanged イベントを発生させる
+                base.OnSelectedIndexChanged(e);
+            }
         }
 
         /// <summary>
@@ -332,9 +337,8 @@ namespace BelvaVex
                     if (0 < row)
                     {
                         // The view scrolls one line up when the target cell would sit above the
-                        // control's top. Bounds are client-relative while Top is relative to the
-                        // parent, so the comparison depends on where the control is placed.
-                        if (this.Items[row - 1].SubItems[col].Bounds.Top - this.Items[row - 1].Bounds.Height < this.Top)
+                        // control's top. Bounds and ClientRectangle are both client-relative.
+                        if (this.Items[row - 1].SubItems[col].Bounds.Top - this.Items[row - 1].Bounds.Height < this.ClientRectangle.Top)
                         {
                             SendMessage(this.Handle, WM_VSCROLL, SB_LINEUP, System.IntPtr.Zero);
                         }
@@ -353,7 +357,7 @@ namespace BelvaVex
                 {
                     if (row < this.Items.Count - 1)
                     {
-                        if (this.Items[row + 1].SubItems[col].Bounds.Bottom > this.Bottom)
+                        if (this.Items[row + 1].SubItems[col].Bounds.Bottom > this.ClientRectangle.Bottom)
                         {
                             SendMessage(this.Handle, WM_VSCROLL, SB_LINEDOWN, System.IntPtr.Zero);
                         }

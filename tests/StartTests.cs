@@ -31,6 +31,34 @@ namespace InfoSOSADL.Tests
         }
 
         [Fact]
+        public void TheLogListRaisesItsEventsForDeselectionAndEveryClick()
+        {
+            MainWindow w = new MainWindow();
+            try
+            {
+                ListView list = w.Control<ListView>("LstView");
+                int selections = 0, clicks = 0;
+                w.Invoke("SetListView", "a");
+                App.Ui(() =>
+                {
+                    list.SelectedIndexChanged += (s, e) => selections++;
+                    list.MouseClick += (s, e) => clicks++;
+                    list.Items[0].Selected = true;
+                    list.Items[0].Selected = false;
+                    // 右クリックと、選択の無いときの左クリック
+                    App.Call(list, "OnMouseClick", new MouseEventArgs(MouseButtons.Right, 1, 5, 5, 0));
+                    App.Call(list, "OnMouseClick", new MouseEventArgs(MouseButtons.Left, 1, 5, 5, 0));
+                });
+                Assert.Equal(2, selections);
+                Assert.Equal(2, clicks);
+            }
+            finally
+            {
+                w.Close();
+            }
+        }
+
+        [Fact]
         public void EveryMessageTheCodeAsksForIsInTheMessageFile()
         {
             foreach (string id in new[] { "CFM_52_0001", "ERR_00_0002", "ERR_50_0000", "ERR_50_0001", "ERR_52_0000", "ERR_52_0002", "ERR_52_0003",
