@@ -50,9 +50,9 @@ namespace BelvaVex
                 // tries to read it again.
                 if (msgHash.Count <= 0)
                 {
-                    // The path is built from the current directory rather than the executable
-                    // folder, so it only resolves when the process runs from the install folder.
-                    string fileName = Path.Combine(Environment.CurrentDirectory, MessageTable.MESSAGE_FILE);
+                    // The path is built from this assembly's folder (the install folder), so it
+                    // resolves whatever the current directory is.
+                    string fileName = Path.Combine(Path.GetDirectoryName(typeof(MessageTable).Assembly.Location), MessageTable.MESSAGE_FILE);
                     LoadMessageCSV(fileName);
                 }
                 object tmp = msgHash[id];
@@ -111,7 +111,7 @@ namespace BelvaVex
                 // retries while it is still empty.
                 if (resHash.Count <= 0)
                 {
-                    string fileName = Path.Combine(Environment.CurrentDirectory, MessageTable.OBJECT_RES_FILE);
+                    string fileName = Path.Combine(Path.GetDirectoryName(typeof(MessageTable).Assembly.Location), MessageTable.OBJECT_RES_FILE);
                     LoadResStringCSV(fileName);
                 }
                 // The lookup key must match what LoadResStringCSV builds from three columns. For
@@ -141,10 +141,11 @@ namespace BelvaVex
         /// ファイルの読み込みに成功：true / 読み込みに失敗：false</returns>
         private static bool LoadMessageCSV(string fileName)
         {
+            TextFieldParser csvParser = null;
             try
             {
                 // The file is read as code page 932, so the CSV must be saved in that encoding.
-                TextFieldParser csvParser = new TextFieldParser(fileName, System.Text.Encoding.GetEncoding(932));
+                csvParser = new TextFieldParser(fileName, System.Text.Encoding.GetEncoding(932));
                 csvParser.TextFieldType = FieldType.Delimited;
                 csvParser.Delimiters = new string[] { "," };
                 csvParser.HasFieldsEnclosedInQuotes = true;
@@ -164,15 +165,19 @@ namespace BelvaVex
                     }
                 }
 
-                // The parser is closed only on success. When an exception is thrown it is left to
-                // finalization.
-                csvParser.Close();
-
                 return true;
             }
             catch
             {
                 return false;
+            }
+            finally
+            {
+                // 例外時もパーサ（ファイル）を閉じる
+                if (csvParser != null)
+                {
+                    csvParser.Close();
+                }
             }
         }
 
@@ -185,9 +190,10 @@ namespace BelvaVex
         /// ファイルの読み込みに成功：true / 読み込みに失敗：false</returns>
         private static bool LoadResStringCSV(string fileName)
         {
+            TextFieldParser csvParser = null;
             try
             {
-                TextFieldParser csvParser = new TextFieldParser(fileName, System.Text.Encoding.GetEncoding(932));
+                csvParser = new TextFieldParser(fileName, System.Text.Encoding.GetEncoding(932));
                 csvParser.TextFieldType = FieldType.Delimited;
                 csvParser.Delimiters = new string[] { "," };
                 csvParser.HasFieldsEnclosedInQuotes = true;
@@ -209,13 +215,20 @@ namespace BelvaVex
                         resHash.Add(key, row[3]);
                     }
                 }
-                csvParser.Close();
 
                 return true;
             }
             catch
             {
                 return false;
+            }
+            finally
+            {
+                // 例外時もパーサ（ファイル）を閉じる
+                if (csvParser != null)
+                {
+                    csvParser.Close();
+                }
             }
         }
 

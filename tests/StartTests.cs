@@ -1,4 +1,7 @@
+using System.Collections;
+using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using BelvaVex;
 using Xunit;
@@ -14,7 +17,15 @@ namespace InfoSOSADL.Tests
         public void MainWindowShowsTextsFromConfigAndTheSavedLink()
         {
             App.UseLan();
+            // 出力フォルダ以外の作業フォルダから起動しても、exe の横の Config\ から読む
+            string cwd = Directory.GetCurrentDirectory();
+            Directory.SetCurrentDirectory(App.Temp);
+            foreach (string table in new[] { "msgHash", "resHash" })
+            {
+                ((Hashtable)typeof(MessageTable).GetField(table, BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
+            }
             MainWindow w = new MainWindow();
+            Directory.SetCurrentDirectory(cwd);
             try
             {
                 Assert.Equal("InfoSOSA ダウンロード " + CommonUtil.GetVersionFullString(), App.Ui(() => w.Form.Text));
