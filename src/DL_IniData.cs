@@ -240,15 +240,24 @@ namespace BelvaVex
         /// </returns>
         public bool SaveIni()
         {
-            // This always returns true, because failures reported by setIniString are not checked.
+            // A failure of any setIniString call makes the result false.
             bool ret = true;
 
-            setIniString(INI_KEY_CONNECTER, _connecter.ToString());
-            setIniString(INI_KEY_PORT, _port);
-            setIniString(INI_KEY_IPADRESS, _ipAdress);
-            setIniString(INI_KEY_CONNECT_TIMEOUT, _connectTimeout.ToString());
-            setIniString(INI_KEY_BAUDRATE, _baudrate.ToString());
-            setIniString(INI_KEY_PARITY, _parity.ToString());
+            // Configフォルダが無ければ作成する（WritePrivateProfileString はフォルダを作らない）
+            try
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(_IniFilePath));
+            }
+            catch
+            {
+            }
+
+            ret &= setIniString(INI_KEY_CONNECTER, _connecter.ToString());
+            ret &= setIniString(INI_KEY_PORT, _port);
+            ret &= setIniString(INI_KEY_IPADRESS, _ipAdress);
+            ret &= setIniString(INI_KEY_CONNECT_TIMEOUT, _connectTimeout.ToString());
+            ret &= setIniString(INI_KEY_BAUDRATE, _baudrate.ToString());
+            ret &= setIniString(INI_KEY_PARITY, _parity.ToString());
             return ret;
         }
 
@@ -262,7 +271,14 @@ namespace BelvaVex
             bool ret = true;
 
             // iniファイル削除
-            DeleteDirectory(Path.GetDirectoryName(_IniFilePath));
+            try
+            {
+                DeleteDirectory(Path.GetDirectoryName(_IniFilePath));
+            }
+            catch
+            {
+                ret = false;
+            }
 
             return ret;
         }
@@ -377,12 +393,11 @@ namespace BelvaVex
         {
             try
             {
-                WritePrivateProfileString(
+                return WritePrivateProfileString(
                     INI_SECTION,
                     key,
                     str,
-                    _IniFilePath);
-                return true;
+                    _IniFilePath) != 0;
             }
             catch
             {

@@ -86,6 +86,9 @@ namespace InfoSOSADL.Tests
         [Fact]
         public void ClosingTheWindowSavesTheSettingsForTheNextStart()
         {
+            // Config フォルダが無くても、閉じるときに作って保存する
+            Assert.True(Ini.DeleteIni());
+            Assert.False(Ini.DeleteIni());
             MainWindow w = new MainWindow();
             Ini.Connecter = 1;
             Ini.IPAdress = "127.0.0.2";
@@ -99,10 +102,22 @@ namespace InfoSOSADL.Tests
             string ini = DL_IniData.GetIniFilePath();
             File.WriteAllText(ini, "[Other]\r\nPort=X\r\n" + File.ReadAllText(ini));
             next.IPAdress = "127.0.0.3";
-            next.SaveIni();
+            Assert.True(next.SaveIni());
             Assert.Equal("127.0.0.3", new DL_IniData().IPAdress);
             Assert.Contains("Port=X", File.ReadAllLines(ini));
             Assert.Single(File.ReadAllLines(ini), l => l.StartsWith("IpAdress="));
+
+            // 書き込めなければ false
+            File.Delete(ini);
+            Directory.CreateDirectory(ini);
+            try
+            {
+                Assert.False(next.SaveIni());
+            }
+            finally
+            {
+                Directory.Delete(ini);
+            }
         }
     }
 }
