@@ -249,9 +249,10 @@ namespace BelvaVex
                             dstHandle.AddrOfPinnedObject(),
                             work_size);
                         dstHandle.Free();
-                        // A negative result or one larger than the input falls back to an
-                        // uncompressed copy, so the output is never longer than len.
-                        if (ret < 0 || ret > len)
+                        // A zero (memory allocation error) or negative result, or one larger than
+                        // the input, falls back to an uncompressed copy, so the output is never
+                        // longer than len.
+                        if (ret <= 0 || ret > len)
                         {
                             bufOut = new byte[len];
                             Array.Copy(bufIn, bufOut, len);
@@ -345,12 +346,12 @@ namespace BelvaVex
             // The two 32-bit words are joined with word 1 as the high half. For example, [5,
             // 0x0A000000] gives 0x0A00000000000005.
             modelCode = (ulong)retModCode[1] << OFFSET;
-            modelCode += (ulong)retModCode[0];
-            // The whole 100-byte buffer is decoded, so trailing NUL characters stay in the string.
-            modelName = System.Text.Encoding.GetEncoding(932).GetString(retModName);
+            modelCode += (uint)retModCode[0];
+            // The 100-byte buffer is decoded and the trailing NUL characters are removed.
+            modelName = System.Text.Encoding.GetEncoding(932).GetString(retModName).TrimEnd('\0');
             // systemVer must already hold at least 4 elements.
             retSysVer.CopyTo(systemVer, 0);
-            userVer = System.Text.Encoding.GetEncoding(932).GetString(retUserVer);
+            userVer = System.Text.Encoding.GetEncoding(932).GetString(retUserVer).TrimEnd('\0');
             return ret;
         }
 
@@ -432,10 +433,9 @@ namespace BelvaVex
 
             try
             {
-                // Only the first character is converted, to its character code, not parsed as a
-                // number. For example, "7" gives 55, and an empty or null string gives the
-                // default.
-                ret = Convert.ToByte(val[0]);
+                // The string is parsed as a number. For example, "7" gives 7, and a non-numeric or
+                // out-of-range string gives the default.
+                ret = Convert.ToByte(val);
             }
             catch
             {
@@ -488,8 +488,7 @@ namespace BelvaVex
         /// <returns>変換後のint値</returns>
         public static int ConvertBoolToInt(bool val, int defVal)
         {
-            // A false value returns defVal, not 0.
-            int ret = defVal;
+            int ret = 0;
 
             try
             {

@@ -14,11 +14,13 @@ namespace InfoSOSADL.Tests
         [Fact]
         public void APackageIsUnpackedAndEnablesDownload()
         {
-            string isp = App.MakePackage("選択.isp", "0700000000000001", "IS7-A100", "2.0.0.0", new[] { 0x10, 100, 0 }, new[] { 0x11, 50, 1 });
+            // 機種コードの下位ワードの最上位ビットが立っていても、そのまま読む
+            string isp = App.MakePackage("選択.isp", "0700000080000001", "IS7-A100", "2.0.0.0", new[] { 0x10, 100, 0 }, new[] { 0x11, 50, 1 });
             MainWindow w = new MainWindow();
             try
             {
                 w.ChoosePackage(isp);
+                Assert.Equal("0700000080000001", App.Field<string>(w.Form, "sModelCode"));
                 Assert.Equal("IS7-A100", w.Text("LblModelName").TrimEnd('\0'));
                 Assert.Equal("1.00", w.Text("LblUserVersion").TrimEnd('\0'));
                 Assert.True(App.Ui(() => w.Control<Button>("BtnDownload").Enabled));
