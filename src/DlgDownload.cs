@@ -519,9 +519,15 @@ public class DlgDownload : System.Windows.Forms.Form{
     /// <param name="e"></param>
     private void DlgDownload_FormClosing(object sender, FormClosingEventArgs e)  {
 
+        // ダウンロード中は「閉じる」と同じく、処理中止後に画面を閉じる
+        if(accessFlag || cancelFlag){
+            e.Cancel = true;
+            BtnCancel_Click(sender, e);
+            return;
+        }
+
         // ポートのクローズ
         DownloadUtil.PortClose(portParam);
-        // Setting cancelFlag makes a running worker stop at its next check.
         cancelFlag = true;
 
         // resource.dat削除
@@ -902,12 +908,12 @@ public class DlgDownload : System.Windows.Forms.Form{
             // ボタン制御(Close)
             try{
                 this.Invoke(bdlgD, new object[]{true});
+
+                // 進捗状況の設定
+                this.Invoke(new MethodInvoker(SetStateInit));
             }catch{
                 //無視
             }
-
-            // 進捗状況の設定
-            SetStateInit();
         }
     }
 
@@ -927,7 +933,7 @@ public class DlgDownload : System.Windows.Forms.Form{
             ret = HardwareProc(ldlg, ref pSendSeqNum);
 
             // ERASEへ移行
-            SetStateErase();
+            this.Invoke(new MethodInvoker(SetStateErase));
 
             // Each erase step runs only if the previous one succeeded. SetStateInit resets the
             // status bar even if a step throws.
@@ -945,7 +951,7 @@ public class DlgDownload : System.Windows.Forms.Form{
             }
             return ret;
         }finally{
-            SetStateInit();
+            this.Invoke(new MethodInvoker(SetStateInit));
         }
     }
 
@@ -3324,7 +3330,7 @@ public class DlgDownload : System.Windows.Forms.Form{
             
             }
 
-            SetStateTrans();
+            this.Invoke(new MethodInvoker(SetStateTrans));
         
             // リソース情報取得(サイズ)
             if(ret == SENDandRECV_RES_NORMAL) {
@@ -3398,7 +3404,7 @@ public class DlgDownload : System.Windows.Forms.Form{
             }
             
             // WRITEへ移行
-            SetStateWrite();
+            this.Invoke(new MethodInvoker(SetStateWrite));
 
             // WRITE処理
             if(ret == SENDandRECV_RES_NORMAL) {
@@ -3425,7 +3431,7 @@ public class DlgDownload : System.Windows.Forms.Form{
             // ランタイムファイルの転送
             if(transRuntime) {
 
-                SetStateTrans();
+                this.Invoke(new MethodInvoker(SetStateTrans));
                 pDcMode = DownloadProcMode.DOWNLOAD_MODE_TRANS;
                 this.Invoke(ldlg, new object[]{MessageTable.GetMessage("STR_52_0050")});
                 // 送信開始処理
@@ -3438,7 +3444,7 @@ public class DlgDownload : System.Windows.Forms.Form{
                 }
 
                 // WRITEへ移行
-                SetStateWrite();
+                this.Invoke(new MethodInvoker(SetStateWrite));
                 if(ret == SENDandRECV_RES_NORMAL) {
                     this.Invoke(ldlg, new object[]{MessageTable.GetMessage("STR_52_0051")});
                     // WRITE処理
@@ -3468,7 +3474,7 @@ public class DlgDownload : System.Windows.Forms.Form{
             }
 
         }finally{
-            SetStateInit();
+            this.Invoke(new MethodInvoker(SetStateInit));
         }
         
         return ret;

@@ -46,23 +46,27 @@ namespace InfoSOSADL.Tests
         public void CloseDuringADownloadClosesWhenTheWorkerStops()
         {
             App.UseLan();
-            Device device = App.StartDevice(new DeviceSettings { StepDelay = 1000 });
-            MainWindow w = new MainWindow();
-            try
+            // 「閉じる」と、タイトルバーで閉じる（Form.Close）
+            foreach (System.Action<MainWindow> close in new System.Action<MainWindow>[] { x => x.Invoke("BtnCancel_Click", null, System.EventArgs.Empty), x => App.Ui(() => x.Form.Close()) })
             {
-                w.ChoosePackage(App.MakePackage("close.isp", IS7, "IS7-A100", "2.0.0.0", new[] { 0x700, 100, 0 }, new[] { 0x701, 100, 0 }));
-                string folder = DL_DataManage.getInstance().CompileDataFolder;
-                w.Invoke("BtnDownload_Click", null, System.EventArgs.Empty);
-                App.WaitFor(() => device.Requests.Contains(0x2532), 60, "write");
-                w.Invoke("BtnCancel_Click", null, System.EventArgs.Empty);
-                Assert.False(App.Ui(() => w.Form.IsDisposed));
-                App.WaitFor(() => App.Ui(() => w.Form.IsDisposed), 120, "window closed: " + string.Join(" / ", w.Log()));
-                Assert.False(Directory.Exists(folder));
-                Assert.Contains("IpAdress=127.0.0.1", File.ReadAllLines(DL_IniData.GetIniFilePath()));
-            }
-            finally
-            {
-                device.Stop();
+                Device device = App.StartDevice(new DeviceSettings { StepDelay = 1000 });
+                MainWindow w = new MainWindow();
+                try
+                {
+                    w.ChoosePackage(App.MakePackage("close.isp", IS7, "IS7-A100", "2.0.0.0", new[] { 0x700, 100, 0 }, new[] { 0x701, 100, 0 }));
+                    string folder = DL_DataManage.getInstance().CompileDataFolder;
+                    w.Invoke("BtnDownload_Click", null, System.EventArgs.Empty);
+                    App.WaitFor(() => device.Requests.Contains(0x2532), 60, "write");
+                    close(w);
+                    Assert.False(App.Ui(() => w.Form.IsDisposed));
+                    App.WaitFor(() => App.Ui(() => w.Form.IsDisposed), 120, "window closed: " + string.Join(" / ", w.Log()));
+                    Assert.False(Directory.Exists(folder));
+                    Assert.Contains("IpAdress=127.0.0.1", File.ReadAllLines(DL_IniData.GetIniFilePath()));
+                }
+                finally
+                {
+                    device.Stop();
+                }
             }
         }
 

@@ -33,6 +33,8 @@ namespace InfoSOSADL.Tests
             // インストーラが作るフォルダ
             Directory.CreateDirectory(Path.GetDirectoryName(DL_IniData.GetIniFilePath()));
             InfoSOSA_Platform.Platform.SoInit();
+            // デバッガの下の .NET と同じく、コントロールを作ったスレッド以外からの操作を例外にする
+            Control.CheckForIllegalCrossThreadCalls = true;
             // UI スレッドは型の初期化が終わるまで App の静的メンバに触れない
             ManualResetEvent ready = new ManualResetEvent(false);
             Control ui = null;
