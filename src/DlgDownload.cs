@@ -335,7 +335,7 @@ public class DlgDownload : System.Windows.Forms.Form{
 
         // 念のため
         textIspFile_Leave(null, null);
-        if(!GetModelCode( ref sModelCode)){
+        if(!IspFileOK || !GetModelCode( ref sModelCode)){
             System.Windows.Forms.MessageBox.Show(MessageTable.GetMessage("ERR_52_0006"), Platform.So.AppName,
                                                 MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
             return;
@@ -507,6 +507,7 @@ public class DlgDownload : System.Windows.Forms.Form{
         // 通信設定ダイアログ表示
         appDialog = new DlgSetComPC();
         result = appDialog.ShowDialog();
+        appDialog.Dispose();
 
         // 通信設定表示状態更新
         SetCommSettings();
@@ -1079,7 +1080,7 @@ public class DlgDownload : System.Windows.Forms.Form{
                 if(ver.Length == 4){
                     string devVersion = ver[0] + "." + ver[1] + "." + ver[2] + "." + ver[3];
                     string minVersion = "2.6.0.1";
-                    if(devVersion.CompareTo(minVersion) < 0){
+                    if(new Version(devVersion).CompareTo(new Version(minVersion)) < 0){
                         transRuntime = false;
                     } else {
                         if(devVersion.CompareTo(runtimeVersion) != 0 && runtimeFileExist){
@@ -2035,14 +2036,14 @@ public class DlgDownload : System.Windows.Forms.Form{
                         break;
                     case SENDandRECV_RES_CANCEL:
                         // キャンセル
-                        TransAbortProc(ldlg, ref pSendSeqNum, p_Info[intCnt]);
+                        TransAbortProc(ldlg, ref pSendSeqNum, p_Info[Math.Max(intCnt, 0)]);
                         break;
                 }
                 // データ構成カウンタのリセット
                 intColCnt = 0;
 
-                // 全件処理済み
-                if(intCnt < 0){
+                // 全件処理済み、または送信に失敗した場合は終了
+                if(intCnt < 0 || ret != SENDandRECV_RES_NORMAL){
                     break;
                 }
             }
@@ -3429,7 +3430,7 @@ public class DlgDownload : System.Windows.Forms.Form{
             }
 
             // ランタイムファイルの転送
-            if(transRuntime) {
+            if(transRuntime && ret == SENDandRECV_RES_NORMAL) {
 
                 this.Invoke(new MethodInvoker(SetStateTrans));
                 pDcMode = DownloadProcMode.DOWNLOAD_MODE_TRANS;
@@ -3649,9 +3650,9 @@ public class DlgDownload : System.Windows.Forms.Form{
 
         // ダウンロード開始
         bool checkFlg = true;
-        // The file list is repeated indefinitely. It ends only when a download fails to start, the
-        // device cannot be reconnected, or the loop dialog is closed.
-        while(checkFlg) {
+        // The file list is repeated indefinitely. It ends only when no listed file exists, a
+        // download fails to start, the device cannot be reconnected, or the loop dialog is closed.
+        while(checkFlg && fileList.Count > 0) {
             // プログレスバー設定
             this.Invoke(setProInit, new object[]{fileList.Count});
             int num = 0;

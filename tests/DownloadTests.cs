@@ -136,10 +136,41 @@ namespace InfoSOSADL.Tests
         }
 
         [Fact]
+        public void AFailedDeleteListIsNotHiddenByTheNextOne()
+        {
+            App.UseLan();
+            // パッケージに無い 201 件は 200 件と 1 件の削除リストで送られ、デバイスは 200 件のリストを NACK する
+            string area = Path.Combine(App.Temp, "device-delete");
+            Directory.CreateDirectory(area);
+            for (int code = 0x1000; code <= 0x10C8; code++)
+            {
+                File.WriteAllBytes(Path.Combine(area, code.ToString("X8") + ".dat"), new[] { code, 0, 0 }.SelectMany(System.BitConverter.GetBytes).ToArray());
+            }
+            Device device = new Device(new DeviceSettings { AreaFolder = area, MaxDeleteList = 100 });
+            device.StartTcp(new System.Net.IPEndPoint(System.Net.IPAddress.Loopback, 51112));
+            MainWindow w = new MainWindow();
+            try
+            {
+                w.ChoosePackage(App.MakePackage("delete.isp", IS7, "IS7-A100", "2.0.0.0", new[] { 0x900, 100, 0 }));
+                List<string> log = w.Download(180);
+                // 失敗を受けてデバイスの領域を消去し、やり直す
+                Assert.Contains(MessageTable.GetMessage("STR_54_0002"), log);
+                Assert.Equal(Done, log.Last());
+                Assert.Equal(new[] { 0x900 }, device.AreaCodes());
+            }
+            finally
+            {
+                w.Close();
+                device.Stop();
+            }
+        }
+
+        [Fact]
         public void RuntimeBesideThePackageIsSentWhenItsVersionDiffers()
         {
             App.UseLan();
-            Device device = App.StartDevice(new DeviceSettings());
+            // 2桁の部分を持つ 2.10.0.0 も最小バージョン 2.6.0.1 以上
+            Device device = App.StartDevice(new DeviceSettings { RuntimeVersion = "2.10.0.0" });
             string isp = App.MakePackage(Path.Combine("rt", "runtime.isp"), IS7, "IS7-A100", "2.0.0.0", new[] { 0x500, 100, 0 });
             string fw = Path.Combine(Path.GetDirectoryName(isp), "Firmware");
             Directory.CreateDirectory(Path.Combine(fw, "IS7_common"));

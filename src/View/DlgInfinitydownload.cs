@@ -22,12 +22,13 @@ namespace BelvaVex.View
         }
         
         /// <summary>
-        /// Colours are set before appending so that the new line takes them rather than the text
-        /// already in the log.
+        /// The caret is moved to the end and the colours are set before appending, so that the new
+        /// line takes them rather than the text already in the log.
         /// </summary>
         public void SetLogMsg(string str, Color selCor, Color selBackCor)
         {
             
+            this.DownloadLog.Select(this.DownloadLog.TextLength, 0);
             this.DownloadLog.SelectionColor = selCor;
             this.DownloadLog.SelectionBackColor = selBackCor;
             this.DownloadLog.AppendText(str + Environment.NewLine);

@@ -33,6 +33,8 @@ namespace DeviceStub
         public long Capacity = 0x01900000;
         /// <summary>消去・書込みの進捗フレームの間隔[ms]</summary>
         public int StepDelay = 30;
+        /// <summary>1つの削除リストで受け付ける件数（超えるとメモリ不足 ErrMemAloc で NACK）</summary>
+        public int MaxDeleteList = 200;
     }
 
     /// <summary>
@@ -40,7 +42,7 @@ namespace DeviceStub
     /// </summary>
     public class Device
     {
-        const int ErrDenSeq = -1, ErrModeDiff = -2, ErrCrcDiff = -7, ErrFromOver = -8;
+        const int ErrDenSeq = -1, ErrModeDiff = -2, ErrMemAloc = -3, ErrCrcDiff = -7, ErrFromOver = -8;
 
         /// <summary>
         /// リソース（コード、バイト数、CRC-32、データ）
@@ -401,6 +403,11 @@ namespace DeviceStub
                     if (tMode == 2)
                     {
                         int n = BitConverter.ToInt32(body, 4);
+                        if (n > _set.MaxDeleteList)
+                        {
+                            replies.Add(nack(Ints(ErrMemAloc, 0)));
+                            break;
+                        }
                         for (int i = 0; i < n; i++)
                         {
                             int code = BitConverter.ToInt32(body, 8 + 12 * i);
