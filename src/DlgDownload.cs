@@ -86,7 +86,7 @@ public class DlgDownload : System.Windows.Forms.Form{
         public int  tMode;
         public string fName;
         public int  rCode;
-        public int  bCunt;
+        public int  bCount;
         public int  CRC32;
 
         public ResourceInfo(){
@@ -160,8 +160,8 @@ public class DlgDownload : System.Windows.Forms.Form{
     private bool                        IspFileOK = false;      // ダウンロードデータ確定
     private string[]                    TrnsFiles = null;       // 転送ファイル一覧
 
-    private int                         toCunt = 0;             // to領域 リソース数
-    private int                         frCunt = 0;             // from領域 リソース数
+    private int                         toCount = 0;            // to領域 リソース数
+    private int                         frCount = 0;            // from領域 リソース数
     private ResourceInfo[]              frInfo = null;          // from領域 リソース情報
     private ResourceInfo[]              toInfo = null;          // to領域 リソース情報
 
@@ -1684,15 +1684,15 @@ public class DlgDownload : System.Windows.Forms.Form{
             case SENDandRECV_RES_NORMAL:
                 // The resource count is little endian at bytes 12-15. A value with the top bit set
                 // is negative and is rejected, leaving an empty toInfo.
-                toCunt = rcvBuff[15] << 24 | rcvBuff[14] << 16 | rcvBuff[13] << 8 | rcvBuff[12];
-                if (toCunt < 0) {
-                    toCunt = 0;
+                toCount = rcvBuff[15] << 24 | rcvBuff[14] << 16 | rcvBuff[13] << 8 | rcvBuff[12];
+                if (toCount < 0) {
+                    toCount = 0;
                     toInfo = new ResourceInfo[0];
                     ret = SENDandRECV_RES_RFAILURE;
                     break;
                 }
-                toInfo      = new ResourceInfo[toCunt];
-                for(int i = 0; i < toCunt; i++){
+                toInfo      = new ResourceInfo[toCount];
+                for(int i = 0; i < toCount; i++){
                     toInfo[i]   = new ResourceInfo();
                 }
                 break;
@@ -1723,7 +1723,7 @@ public class DlgDownload : System.Windows.Forms.Form{
         byte[] rcvBuff = new byte[rcvBuffSize];
 
         // 送受信
-        for(int i = 0; i < toCunt; i++){
+        for(int i = 0; i < toCount; i++){
             sendBuff        = new byte[sendDLen];
             // The resource index goes out little endian in 4 bytes.
             sendBuff[3] = (byte)((i & 0xFF000000) >> 24);
@@ -1739,7 +1739,7 @@ public class DlgDownload : System.Windows.Forms.Form{
                     // Each field is read little endian starting at byte 12, after the reply
                     // header.
                     toInfo[i].rCode = rcvBuff[3 + 12] << 24 | rcvBuff[2 + 12] << 16 | rcvBuff[1 + 12] << 8 | rcvBuff[0 + 12];
-                    toInfo[i].bCunt = BitConverter.ToInt32(rcvBuff, 4 + 12);
+                    toInfo[i].bCount = BitConverter.ToInt32(rcvBuff, 4 + 12);
                     toInfo[i].CRC32 = BitConverter.ToInt32(rcvBuff, 8 + 12);
                     toInfo[i].fName = toInfo[i].rCode.ToString("X8");
                     break;
@@ -1768,11 +1768,11 @@ public class DlgDownload : System.Windows.Forms.Form{
 
         // Resource information is requested in chunks of up to 200. For example, 450 resources
         // give requests of 200, 200 and 50 starting at 0, 200 and 400.
-        for (int SendPosition = 0; SendPosition < toCunt; SendPosition += ColMaxNum) {
+        for (int SendPosition = 0; SendPosition < toCount; SendPosition += ColMaxNum) {
             // 今回取得する件数
             int nRequestNum = ColMaxNum;
-            if (nRequestNum > toCunt - SendPosition) {
-                nRequestNum = toCunt - SendPosition;
+            if (nRequestNum > toCount - SendPosition) {
+                nRequestNum = toCount - SendPosition;
             }
 
             sendBuff.Initialize();
@@ -1795,7 +1795,7 @@ public class DlgDownload : System.Windows.Forms.Form{
                             int nRcvPos  = SendPosition + i;     
                             int offset = 16 + i * 12;
                             toInfo[nRcvPos].rCode = DownloadUtil.GetIntFromBuff(recvBuff, offset, 4);
-                            toInfo[nRcvPos].bCunt = DownloadUtil.GetIntFromBuff(recvBuff, offset + 4, 4);
+                            toInfo[nRcvPos].bCount = DownloadUtil.GetIntFromBuff(recvBuff, offset + 4, 4);
                             toInfo[nRcvPos].CRC32 = DownloadUtil.GetIntFromBuff(recvBuff, offset + 8, 4);
                             toInfo[nRcvPos].fName = toInfo[nRcvPos].rCode.ToString("X8");
                         }
@@ -1820,10 +1820,10 @@ public class DlgDownload : System.Windows.Forms.Form{
     private void ResourceSProc(SetListDelegate ldlg){
         // There is one frInfo entry per .dat file, in the order of TrnsFiles. BtnDownload_Click
         // sorts that list by size, smallest first.
-        frCunt = TrnsFiles.Length;
-        frInfo          = new ResourceInfo[frCunt];
+        frCount = TrnsFiles.Length;
+        frInfo          = new ResourceInfo[frCount];
         int         i   = 0;
-        for(i = 0; i < frCunt; i++){
+        for(i = 0; i < frCount; i++){
             frInfo[i]   = new ResourceInfo();
         }
         
@@ -1835,7 +1835,7 @@ public class DlgDownload : System.Windows.Forms.Form{
             FileStream fs = new FileStream(fName, FileMode.Open);
             BinaryReader br = new BinaryReader(fs);
             frInfo[i].rCode = br.ReadInt32();
-            frInfo[i].bCunt = br.ReadInt32();
+            frInfo[i].bCount = br.ReadInt32();
             frInfo[i].CRC32 = br.ReadInt32();
             br.Close();
             fs.Close();
@@ -1849,14 +1849,14 @@ public class DlgDownload : System.Windows.Forms.Form{
     /// <param name="ldlg">表示デリゲート</param>
     private void ResourceMProc(SetListDelegate ldlg){
         // to領域比較
-        for(int toCnt = 0; toCnt < toCunt; toCnt++){
+        for(int toCnt = 0; toCnt < toCount; toCnt++){
             // tMode codes used in this file: 2 means only on the device, 9 means identical, 1
             // means same rCode but different size or CRC, 0 means only in the package. Entries are
             // matched by rCode and the first match wins.
             toInfo[toCnt].tMode = 2;            // from領域に存在しない
-            for(int frCnt = 0; frCnt < frCunt; frCnt++){
+            for(int frCnt = 0; frCnt < frCount; frCnt++){
                 if(toInfo[toCnt].rCode == frInfo[frCnt].rCode) {
-                    if(toInfo[toCnt].bCunt == frInfo[frCnt].bCunt && toInfo[toCnt].CRC32 == frInfo[frCnt].CRC32){
+                    if(toInfo[toCnt].bCount == frInfo[frCnt].bCount && toInfo[toCnt].CRC32 == frInfo[frCnt].CRC32){
                         toInfo[toCnt].tMode = 9;    // 一致
                     }
                     else{
@@ -1868,13 +1868,13 @@ public class DlgDownload : System.Windows.Forms.Form{
         }
 
         // from領域比較
-        for(int frCnt = 0; frCnt < frCunt; frCnt++){
+        for(int frCnt = 0; frCnt < frCount; frCnt++){
             // The same comparison is made from the package side. This gives the entries that
             // DownloadProc sends (0 and 1).
             frInfo[frCnt].tMode = 0;            // 新規
-            for(int toCnt = 0; toCnt < toCunt; toCnt++){
+            for(int toCnt = 0; toCnt < toCount; toCnt++){
                 if(frInfo[frCnt].rCode == toInfo[toCnt].rCode) {
-                    if(frInfo[frCnt].bCunt == toInfo[toCnt].bCunt && frInfo[frCnt].CRC32 == toInfo[toCnt].CRC32){
+                    if(frInfo[frCnt].bCount == toInfo[toCnt].bCount && frInfo[frCnt].CRC32 == toInfo[toCnt].CRC32){
                         frInfo[frCnt].tMode = 9;    // 一致
                     }
                     else{
@@ -1948,10 +1948,10 @@ public class DlgDownload : System.Windows.Forms.Form{
         sendBuff[ 6] = (byte)((p_Info.rCode & 0x00FF0000) >> 16);
         sendBuff[ 7] = (byte)((p_Info.rCode & 0xFF000000) >> 24);
         
-        sendBuff[ 8] = (byte)((p_Info.bCunt & 0x000000FF) >> 0);
-        sendBuff[ 9] = (byte)((p_Info.bCunt & 0x0000FF00) >> 8);
-        sendBuff[10] = (byte)((p_Info.bCunt & 0x00FF0000) >> 16);
-        sendBuff[11] = (byte)((p_Info.bCunt & 0xFF000000) >> 24);
+        sendBuff[ 8] = (byte)((p_Info.bCount & 0x000000FF) >> 0);
+        sendBuff[ 9] = (byte)((p_Info.bCount & 0x0000FF00) >> 8);
+        sendBuff[10] = (byte)((p_Info.bCount & 0x00FF0000) >> 16);
+        sendBuff[11] = (byte)((p_Info.bCount & 0xFF000000) >> 24);
         
         sendBuff[12] = (byte)((p_Info.CRC32 & 0x000000FF) >> 0);
         sendBuff[13] = (byte)((p_Info.CRC32 & 0x0000FF00) >> 8);
@@ -1997,12 +1997,12 @@ public class DlgDownload : System.Windows.Forms.Form{
 
         // If the device reports no resources, there is nothing to list, so the batch request is
         // skipped.
-        if( toCunt == 0 ){
+        if( toCount == 0 ){
             return ret;
         }
 
         // from領域に存在しないリソースをまとめて送信
-        int intCnt = toCunt - 1;
+        int intCnt = toCount - 1;
         // This walks toInfo from the end and collects only tMode 2 entries (on the device but not
         // in the package). They go in batches of up to 200. Each entry is 12 bytes after an 8-byte
         // header holding the value 2 and the entry count.
@@ -2011,7 +2011,7 @@ public class DlgDownload : System.Windows.Forms.Form{
                 if(p_Info[intCnt].tMode == 2) {
                     int intBase = 8 + (intColCnt * 12);
                     DownloadUtil.SetBuffFromInt(ref sendBuff, intBase,     p_Info[intCnt].rCode, 4);
-                    DownloadUtil.SetBuffFromInt(ref sendBuff, intBase + 4, p_Info[intCnt].bCunt, 4);
+                    DownloadUtil.SetBuffFromInt(ref sendBuff, intBase + 4, p_Info[intCnt].bCount, 4);
                     DownloadUtil.SetBuffFromInt(ref sendBuff, intBase + 8, p_Info[intCnt].CRC32, 4);
                     intColCnt++;
                 }
@@ -2094,7 +2094,7 @@ public class DlgDownload : System.Windows.Forms.Form{
         
         // ファイル先頭のリソース情報(12byte)は送らない
         int BufferPosition = 12;
-        // The first 12 bytes of each .dat file hold the rCode, bCunt and CRC32 that ResourceSProc
+        // The first 12 bytes of each .dat file hold the rCode, bCount and CRC32 that ResourceSProc
         // reads. Only the bytes after them are sent.
         int nRemainSize = byteArray.Length - 12;
         int nBufferSize = rcveDMax;
@@ -3367,7 +3367,7 @@ public class DlgDownload : System.Windows.Forms.Form{
                 sendcount = 1;
 
                 // 総件数計算
-                for(int i = 0; i < frCunt; i++) {
+                for(int i = 0; i < frCount; i++) {
                     // Only new (0) and changed (1) resources are sent here. Identical ones (9) are
                     // skipped, and device-only ones (2) go through TransStartNProc below.
                     if(frInfo[i].tMode == 0 || frInfo[i].tMode == 1){
@@ -3375,7 +3375,7 @@ public class DlgDownload : System.Windows.Forms.Form{
                     }
                 }
             
-                for(int i = 0; i < frCunt; i++) {
+                for(int i = 0; i < frCount; i++) {
                     if(frInfo[i].tMode == 0 || frInfo[i].tMode == 1){
                         // 処理結果のメッセージ描画（件数/総件数）
                         this.Invoke(ldlg, new object[]{message + tcnt.ToString()});
