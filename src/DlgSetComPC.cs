@@ -130,7 +130,7 @@ namespace BelvaVex
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        private void button1_Click(object sender, EventArgs e)
+        private void btnSelect_Click(object sender, EventArgs e)
         {
             // クラスのオブジェクト化（ステップ２）
             DL_DataManage dataMng = DL_DataManage.getInstance();
@@ -300,7 +300,7 @@ namespace BelvaVex
             this.btnSelect.TabIndex = 4;
             this.btnSelect.Text = "選択";
             this.btnSelect.UseVisualStyleBackColor = true;
-            this.btnSelect.Click += new System.EventHandler(this.button1_Click);
+            this.btnSelect.Click += new System.EventHandler(this.btnSelect_Click);
             // 
             // lblPort
             // 
