@@ -1593,7 +1593,7 @@ public class DlgDownload : System.Windows.Forms.Form{
             int sysver_z = rcvBuff[35] << 24 | rcvBuff[34] << 16 | rcvBuff[33] << 8 | rcvBuff[32];
             
             // クラスタサイズ取得
-            uint rcuint = (uint)rcvBuff[75] << 24 | (uint)rcvBuff[74] << 16 | (uint)rcvBuff[73] << 8 | rcvBuff[72];
+            uint clusterSize = (uint)rcvBuff[75] << 24 | (uint)rcvBuff[74] << 16 | (uint)rcvBuff[73] << 8 | rcvBuff[72];
             
             // 容量確保のチェック用変数
             long total = 0;
@@ -1619,7 +1619,7 @@ public class DlgDownload : System.Windows.Forms.Form{
             }
             // Every failed check adds its own message and sets the data-check result, so several
             // problems can be reported at once.
-            if (!CheckTotalSizeOnDevice(ldlg, rcuint, ref total))
+            if (!CheckTotalSizeOnDevice(ldlg, clusterSize, ref total))
             {
                 this.Invoke(ldlg, new object[] { MessageTable.GetMessage("ERR_52_0025")});
                 this.Invoke(ldlg, new object[] { string.Format(MessageTable.GetMessage("ERR_52_0026"), total.ToString(), FromSize.ToString()) });
@@ -1636,7 +1636,7 @@ public class DlgDownload : System.Windows.Forms.Form{
     /// <param name="ldlg">表示デリゲート</param>
     /// <param name="pSendSeqNum">送信シーケンス</param>
     /// <returns>エラー番号</returns>
-    private int HardwareResFlashProc(SetListDelegate ldlg, ref int pSendSeqNum){
+    private int HardwareResFlushProc(SetListDelegate ldlg, ref int pSendSeqNum){
         int ret = SENDandRECV_RES_NORMAL;
 
         int rcveDLen   = 0x50;
@@ -2101,13 +2101,13 @@ public class DlgDownload : System.Windows.Forms.Form{
         // The packet count is remaining / 32759 + 1. For example, 70000 bytes gives 3 packets of
         // 32759, 32759 and 6482 bytes. A remainder that is an exact multiple gives a last packet
         // with no data, which only carries the 0xA5 end mark.
-        int nPackerNums = nRemainSize / nBufferSize + 1;
+        int nPacketNums = nRemainSize / nBufferSize + 1;
         // 送信パケットデータサイズ
         byte[] sendBuff = new byte[nBufferSize + 9];
         
-        this.Invoke(spdlg, new object[]{nPackerNums});
+        this.Invoke(spdlg, new object[]{nPacketNums});
         
-        for(int i = 0; i < nPackerNums; i++){
+        for(int i = 0; i < nPacketNums; i++){
             this.Invoke(ppdlg, new object[]{i});
             pSendRscNum ++;
             
@@ -2122,7 +2122,7 @@ public class DlgDownload : System.Windows.Forms.Form{
             DownloadUtil.SetBuffFromInt(ref sendBuff, 4, pSendRscNum, 4);
             
             // 送信ファイルのデータを設定
-            if(i == nPackerNums - 1){
+            if(i == nPacketNums - 1){
                 // 転送ファイル最終パケットをセット
                 sendBuff[8] = 0xA5;
             }
@@ -2259,7 +2259,7 @@ public class DlgDownload : System.Windows.Forms.Form{
                 break;
             }
             if(ret == SENDandRECV_RES_NORMAL){
-                this.Invoke(ppdlg, new object[]{nPackerNums});
+                this.Invoke(ppdlg, new object[]{nPacketNums});
             }
             
         return ret;
@@ -2424,13 +2424,13 @@ public class DlgDownload : System.Windows.Forms.Form{
         
         int nBufferSize = rcveDMax;
         int nRemainSize = byteArray.Length - BufferPosition;
-        int nPackerNums = nRemainSize / nBufferSize + 1;
+        int nPacketNums = nRemainSize / nBufferSize + 1;
         // 送信パケットデータサイズ
         byte[] sendBuff = new byte[nBufferSize + 5];
         
-        this.Invoke(spdlg, new object[]{nPackerNums});
+        this.Invoke(spdlg, new object[]{nPacketNums});
         
-        for(int i = 0; i < nPackerNums; i++){
+        for(int i = 0; i < nPacketNums; i++){
             this.Invoke(ppdlg, new object[]{i});
             pSendRscNum ++;
             
@@ -2441,7 +2441,7 @@ public class DlgDownload : System.Windows.Forms.Form{
             DownloadUtil.SetBuffFromInt(ref sendBuff, 0, pSendRscNum, 4);
             
             // 送信ファイルのデータを設定
-            if(i == nPackerNums - 1){
+            if(i == nPacketNums - 1){
                 // 転送ファイル最終パケットをセット
                 sendBuff[4] = 0xA5;
             }
@@ -2496,7 +2496,7 @@ public class DlgDownload : System.Windows.Forms.Form{
         }
         
         if(ret == SENDandRECV_RES_NORMAL){
-            this.Invoke(ppdlg, new object[]{nPackerNums});
+            this.Invoke(ppdlg, new object[]{nPacketNums});
         }
             
         return ret;
@@ -2608,8 +2608,8 @@ public class DlgDownload : System.Windows.Forms.Form{
         int c  = 0;
         int t  = 0;
         
-        int   Erase  = 0;
-        int   Escale = 0;
+        int   nTotal = 0;
+        int   nDone  = 0;
         int Nsqno  = (pSendSeqNum - 1);
         int ss   = 1;
         int ng   = 2;
@@ -2648,16 +2648,16 @@ public class DlgDownload : System.Windows.Forms.Form{
                     switch(DownloadUtil.ReceiveDataCheck(rBuff, mc, sm, c, t, Nsqno)){
                         case 'a':   // ACK
                             ng      = rBuff[15] << 24 | rBuff[14] << 16 | rBuff[13] << 8 | rBuff[12];
-                            Erase   = rBuff[19] << 24 | rBuff[18] << 16 | rBuff[17] << 8 | rBuff[16];
-                            Escale  = rBuff[23] << 24 | rBuff[22] << 16 | rBuff[21] << 8 | rBuff[20];
+                            nTotal  = rBuff[19] << 24 | rBuff[18] << 16 | rBuff[17] << 8 | rBuff[16];
+                            nDone   = rBuff[23] << 24 | rBuff[22] << 16 | rBuff[21] << 8 | rBuff[20];
 
                             // プログレスバー初期化
                             if(ss == 1){
-                                this.Invoke(spdlg, new object[]{Erase});
+                                this.Invoke(spdlg, new object[]{nTotal});
                                 ss = 0;
                             }
                             // プログレスバー表示
-                            this.Invoke(ppdlg, new object[]{Escale});
+                            this.Invoke(ppdlg, new object[]{nDone});
                             break;
                         case 'n':   // NACK
                             ng      = rBuff[15] << 24 | rBuff[14] << 16 | rBuff[13] << 8 | rBuff[12];
@@ -2842,8 +2842,8 @@ public class DlgDownload : System.Windows.Forms.Form{
         int c  = 0;
         int t  = 0;
         
-        int Erase  = 0;
-        int Escale = 0;
+        int nTotal = 0;
+        int nDone  = 0;
         int Nsqno  = (pSendSeqNum - 1);
         int ss   = 1;
         int ng   = 2;
@@ -2880,17 +2880,17 @@ public class DlgDownload : System.Windows.Forms.Form{
                     switch(DownloadUtil.ReceiveDataCheck(rBuff, mc, sm, c, t, Nsqno)){
                         case 'a':   // ACK
                             ng      = rBuff[15] << 24 | rBuff[14] << 16 | rBuff[13] << 8 | rBuff[12];
-                            Erase   = rBuff[19] << 24 | rBuff[18] << 16 | rBuff[17] << 8 | rBuff[16];
-                            Escale  = rBuff[23] << 24 | rBuff[22] << 16 | rBuff[21] << 8 | rBuff[20];
+                            nTotal  = rBuff[19] << 24 | rBuff[18] << 16 | rBuff[17] << 8 | rBuff[16];
+                            nDone   = rBuff[23] << 24 | rBuff[22] << 16 | rBuff[21] << 8 | rBuff[20];
 
                             // プログレスバー初期化
                             if(ss == 1){
-                                this.Invoke(spdlg, new object[]{Erase});
+                                this.Invoke(spdlg, new object[]{nTotal});
                                 ss = 0;
                             }
                             
                             // プログレスバー表示
-                            this.Invoke(ppdlg, new object[]{Escale});
+                            this.Invoke(ppdlg, new object[]{nDone});
                             break;
                         case 'n':   // NACK
                             ng    = rBuff[15] << 24 | rBuff[14] << 16 | rBuff[13] << 8 | rBuff[12];
@@ -3085,8 +3085,8 @@ public class DlgDownload : System.Windows.Forms.Form{
         int c  = 0;
         int t  = 0;
         
-        int Erase  = 0;
-        int Escale = 0;
+        int nTotal = 0;
+        int nDone  = 0;
         int Nsqno  = (pSendSeqNum - 1);
         int ss   = 1;
         int ng   = 2;
@@ -3121,17 +3121,17 @@ public class DlgDownload : System.Windows.Forms.Form{
                     switch(DownloadUtil.ReceiveDataCheck(rBuff, mc, sm, c, t, Nsqno)){
                         case 'a':   // ACK
                             ng      = rBuff[15] << 24 | rBuff[14] << 16 | rBuff[13] << 8 | rBuff[12];
-                            Erase   = rBuff[19] << 24 | rBuff[18] << 16 | rBuff[17] << 8 | rBuff[16];
-                            Escale  = rBuff[23] << 24 | rBuff[22] << 16 | rBuff[21] << 8 | rBuff[20];
+                            nTotal  = rBuff[19] << 24 | rBuff[18] << 16 | rBuff[17] << 8 | rBuff[16];
+                            nDone   = rBuff[23] << 24 | rBuff[22] << 16 | rBuff[21] << 8 | rBuff[20];
 
                             // プログレスバー初期化
                             if(ss == 1){
-                                this.Invoke(spdlg, new object[]{Erase});
+                                this.Invoke(spdlg, new object[]{nTotal});
                                 ss = 0;
                             }
                             
                             // プログレスバー表示
-                            this.Invoke(ppdlg, new object[]{Escale});
+                            this.Invoke(ppdlg, new object[]{nDone});
                             break;
                         case 'n':   // NACK
                             ng    = rBuff[15] << 24 | rBuff[14] << 16 | rBuff[13] << 8 | rBuff[12];
@@ -3320,7 +3320,7 @@ public class DlgDownload : System.Windows.Forms.Form{
                 // Leftover replies are drained until none arrive, starting again at sequence 1.
                 // The result is ignored.
                 pSendSeqNum = 1;
-                HardwareResFlashProc(ldlg, ref pSendSeqNum);
+                HardwareResFlushProc(ldlg, ref pSendSeqNum);
             
                 // LAN接続で失敗した場合はキャンセルを送る
                 if (DownloadUtil.PortType.PortType_LAN == portParam.portType && ret != SENDandRECV_RES_NORMAL) {
