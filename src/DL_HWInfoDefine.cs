@@ -139,7 +139,7 @@ namespace BelvaVex
             _modelName = modelName;
 
             //機種名取得
-            ulong modelCodeMain = (ulong)((modelCode & 0x3F00000000000000) >> 56);
+            ulong modelCodeMain = (modelCode & 0x3F00000000000000) >> 56;
             switch (modelCodeMain)
             {
                 case 7:

@@ -502,11 +502,10 @@ public class DlgDownload : System.Windows.Forms.Form{
     private void btnSetting_Click(object sender, System.EventArgs e)
     {
         DlgSetComPC             appDialog   = null;
-        System.Windows.Forms.DialogResult   result;
 
         // 通信設定ダイアログ表示
         appDialog = new DlgSetComPC();
-        result = appDialog.ShowDialog();
+        appDialog.ShowDialog();
         appDialog.Dispose();
 
         // 通信設定表示状態更新
@@ -822,11 +821,9 @@ public class DlgDownload : System.Windows.Forms.Form{
             this.Invoke(spdlg, new object[]{0});
             this.Invoke(ppdlg, new object[]{0});
             try{
-                const int       cRetry_max  = RETRYCNTMAX;
-                  
                 // There are up to 4 attempts (i = 0..3). Only a send/receive abort is retried,
                 // after the port is closed and 5 s have passed. Every other result ends the loop.
-                for (int i = 0; i <= cRetry_max; i++) {
+                for (int i = 0; i <= RETRYCNTMAX; i++) {
                     if (!ChangeDownLoadMode(ldlg, ref SendSeqNum, ref DcMode)) {
                         ret = SENDandRECV_RES_NACK;
                     } else {
@@ -851,10 +848,10 @@ public class DlgDownload : System.Windows.Forms.Form{
                             }
                         }
                     }
-                    if (!(ret == SENDandRECV_RES_ABORT && i < cRetry_max)) {
+                    if (!(ret == SENDandRECV_RES_ABORT && i < RETRYCNTMAX)) {
                         break;
                     }
-                    this.Invoke(ldlg, new object[]{string.Format("リトライ({0}/{1})", i+1, cRetry_max)});
+                    this.Invoke(ldlg, new object[]{string.Format("リトライ({0}/{1})", i+1, RETRYCNTMAX)});
             
                     // 送受信異常時のリトライ処理
                     DownloadUtil.PortClose(portParam);
@@ -890,10 +887,10 @@ public class DlgDownload : System.Windows.Forms.Form{
                 }
                 this.Invoke(ldlg, new object[]{mess});
             }catch(System.Exception e){
-                this.Invoke(ldlg, new object[]{e.Message.ToString()});
+                this.Invoke(ldlg, new object[]{e.Message});
             }
         }catch(System.Exception e){
-            this.Invoke(ldlg, new object[]{e.Message.ToString()});
+            this.Invoke(ldlg, new object[]{e.Message});
         }finally{
 
             // ポートのクローズ
@@ -1049,7 +1046,6 @@ public class DlgDownload : System.Windows.Forms.Form{
     /// <returns>正常ならtrue</returns>
     private bool CheckRecv(SetListDelegate ldlg, byte[] recvBuff, string cmdName){
         bool ret = false;
-        DL_HWInfoDefine hwInfo = _ispHwInfoDef;
         string recvStr = ConvertRecvdata(recvBuff);
         string[] items = recvStr.Split(new char[]{','});
 
@@ -1058,13 +1054,13 @@ public class DlgDownload : System.Windows.Forms.Form{
             // SI01 replies must have 3 comma-separated fields. Only the part after the first '-'
             // of the model name is compared.
             if(items.Length == 3){
-                string[] ispModel = hwInfo.ModelName.Split(new char[]{'-'});
+                string[] ispModel = _ispHwInfoDef.ModelName.Split(new char[]{'-'});
                 string[] devModel = items[1].Split(new char[]{'-'});
                 if(devModel.Length >= 2){
                     if(string.Compare(ispModel[1], devModel[1]) == 0){
                         ret = true;
                     } else {
-                        this.Invoke(ldlg, new object[]{MessageTable.GetMessage("ERR_52_0003") + "[" + items[1] + "][" + hwInfo.ModelName + "]"});
+                        this.Invoke(ldlg, new object[]{MessageTable.GetMessage("ERR_52_0003") + "[" + items[1] + "][" + _ispHwInfoDef.ModelName + "]"});
                     }
                 }
             }
@@ -1536,8 +1532,6 @@ public class DlgDownload : System.Windows.Forms.Form{
     {
         bool      ret = true;
 
-        string cDataPath = Dm.CompileDataFolder;
-
         foreach (string file in TrnsFiles) {
             // Each size is rounded up to the device cluster size before it is added. The runtime
             // counts only when it will be sent.
@@ -1571,8 +1565,7 @@ public class DlgDownload : System.Windows.Forms.Form{
         int rcveDLen   = 0x50;
         int sDataSize   = 0;
         
-        int rcvBuffSize = rcveDLen;
-        byte[] rcvBuff = new byte[rcvBuffSize];
+        byte[] rcvBuff = new byte[rcveDLen];
 
         // 送受信
         sDataSize = sendDLen + 16;
@@ -1672,8 +1665,7 @@ public class DlgDownload : System.Windows.Forms.Form{
         int rcveDLen   = 0x14;
         int sDataSize   = 0;
         
-        int rcvBuffSize = rcveDLen;
-        byte[] rcvBuff = new byte[rcvBuffSize];
+        byte[] rcvBuff = new byte[rcveDLen];
 
         // 送受信
         sDataSize = sendDLen + 16;
@@ -1718,9 +1710,8 @@ public class DlgDownload : System.Windows.Forms.Form{
         int rcveDLen   = 0x1C;
         int sDataSize   = 0;
         
-        int rcvBuffSize = rcveDLen;
         byte[] sendBuff;
-        byte[] rcvBuff = new byte[rcvBuffSize];
+        byte[] rcvBuff = new byte[rcveDLen];
 
         // 送受信
         for(int i = 0; i < toCount; i++){
@@ -1903,8 +1894,7 @@ public class DlgDownload : System.Windows.Forms.Form{
         int rcveDLen   = 0x10;
         int sDataSize   = 0;
         
-        int rcvBuffSize = rcveDLen;
-        byte[] rcvBuff = new byte[rcvBuffSize];
+        byte[] rcvBuff = new byte[rcveDLen];
 
         // 送受信
         sDataSize = sendDLen + 16;
@@ -1931,11 +1921,8 @@ public class DlgDownload : System.Windows.Forms.Form{
         int rcveDLen        = 0x18;
         int sDataSize       = 0;
 
-        int intSendBuffSize = sendDLen;
-        int intRecvBuffSize = rcveDLen;
-        
-        byte[] sendBuff     = new byte[intSendBuffSize];
-        byte[] rcvBuff      = new byte[intRecvBuffSize];
+        byte[] sendBuff     = new byte[sendDLen];
+        byte[] rcvBuff      = new byte[rcveDLen];
 
         // 送信データ設定
         sendBuff[ 0] = (byte)((p_Info.tMode & 0x000000FF) >> 0);
@@ -1991,9 +1978,8 @@ public class DlgDownload : System.Windows.Forms.Form{
         int intColCnt       = 0;
         int ColMaxNum       = 200;       //件数
 		int intSendBuffSize = 8 + ColMaxNum * 12 + sendDLen;
-        int intRecvBuffSize = rcveDLen;
         byte[] sendBuff     = new byte[intSendBuffSize];
-        byte[] rcvBuff      = new byte[intRecvBuffSize];
+        byte[] rcvBuff      = new byte[rcveDLen];
 
         // If the device reports no resources, there is nothing to list, so the batch request is
         // skipped.
@@ -2075,10 +2061,8 @@ public class DlgDownload : System.Windows.Forms.Form{
         int cmd_id    = 0x33;
         int tran_type = 0x54;
         int rcveDLen   = 0x1C;
-        int rcveDMax   = 32759;
         
-        int rcvBuffSize = rcveDLen;
-        byte[] rcvBuff = new byte[rcvBuffSize];
+        byte[] rcvBuff = new byte[rcveDLen];
         byte[] byteArray = null;
         
         // 送信ファイル指定
@@ -2097,7 +2081,7 @@ public class DlgDownload : System.Windows.Forms.Form{
         // The first 12 bytes of each .dat file hold the rCode, bCount and CRC32 that ResourceSProc
         // reads. Only the bytes after them are sent.
         int nRemainSize = byteArray.Length - 12;
-        int nBufferSize = rcveDMax;
+        int nBufferSize = 32759;
         // The packet count is remaining / 32759 + 1. For example, 70000 bytes gives 3 packets of
         // 32759, 32759 and 6482 bytes. A remainder that is an exact multiple gives a last packet
         // with no data, which only carries the 0xA5 end mark.
@@ -2304,10 +2288,8 @@ public class DlgDownload : System.Windows.Forms.Form{
         int rcveDLen   = 0x18;
         int sDataSize   = 0;
         
-        int sendBuffSize = sendDLen;
-        int rcvBuffSize = rcveDLen;
-        byte[] sendBuff = new byte[sendBuffSize];
-        byte[] rcvBuff = new byte[rcvBuffSize];
+        byte[] sendBuff = new byte[sendDLen];
+        byte[] rcvBuff = new byte[rcveDLen];
 
         sendBuff.Initialize();
 
@@ -2345,10 +2327,8 @@ public class DlgDownload : System.Windows.Forms.Form{
         int rcveDLen   = 0x18;
         int sDataSize   = 0;
         
-        int sendBuffSize = sendDLen;
-        int rcvBuffSize = rcveDLen;
-        byte[] sendBuff = new byte[sendBuffSize];
-        byte[] rcvBuff = new byte[rcvBuffSize];
+        byte[] sendBuff = new byte[sendDLen];
+        byte[] rcvBuff = new byte[rcveDLen];
 
         sDataSize = sendDLen + 16;
 
@@ -2403,12 +2383,8 @@ public class DlgDownload : System.Windows.Forms.Form{
         int cmd_id    = 0x33;
         int tran_type = 0x54;
         int rcveDLen   = 0x1C;
-        // Runtime packets carry a 5-byte prefix (packet number and end flag) with no rCode. 32763
-        // + 5 = 32768, the same maximum size as resource packets.
-        int rcveDMax   = 32763;
         
-        int rcvBuffSize = rcveDLen;
-        byte[] rcvBuff = new byte[rcvBuffSize];
+        byte[] rcvBuff = new byte[rcveDLen];
         int BufferPosition = 0;
         
         // 送信ファイル指定
@@ -2422,7 +2398,9 @@ public class DlgDownload : System.Windows.Forms.Form{
         pSendRscNum = 0;
         pRecvRscNum = 0;
         
-        int nBufferSize = rcveDMax;
+        // Runtime packets carry a 5-byte prefix (packet number and end flag) with no rCode. 32763
+        // + 5 = 32768, the same maximum size as resource packets.
+        int nBufferSize = 32763;
         int nRemainSize = byteArray.Length - BufferPosition;
         int nPacketNums = nRemainSize / nBufferSize + 1;
         // 送信パケットデータサイズ
@@ -2538,8 +2516,7 @@ public class DlgDownload : System.Windows.Forms.Form{
         int rcveDLen   = 0x14;
         int sDataSize   = 0;
         
-        int rcvBuffSize = rcveDLen;
-        byte[] rcvBuff = new byte[rcvBuffSize];
+        byte[] rcvBuff = new byte[rcveDLen];
 
         // 送受信
         sDataSize = sendDLen + 16;
@@ -2572,8 +2549,7 @@ public class DlgDownload : System.Windows.Forms.Form{
         int rcveDLen   = 0x14;
         int sDataSize   = 0;
         
-        int rcvBuffSize = rcveDLen;
-        byte[] rcvBuff = new byte[rcvBuffSize];
+        byte[] rcvBuff = new byte[rcveDLen];
         
         // 送受信
         sDataSize = sendDLen + 16;
@@ -2705,8 +2681,7 @@ public class DlgDownload : System.Windows.Forms.Form{
         int rcveDLen   = 0x14;
         int sDataSize   = 0;
         
-        int rcvBuffSize = rcveDLen;
-        byte[] rcvBuff = new byte[rcvBuffSize];
+        byte[] rcvBuff = new byte[rcveDLen];
 
         // 送受信
         sDataSize = sendDLen + 16;
@@ -2734,8 +2709,7 @@ public class DlgDownload : System.Windows.Forms.Form{
         int rcveDLen   = 0x14;
         int sDataSize   = 0;
         
-        int rcvBuffSize = rcveDLen;
-        byte[] rcvBuff = new byte[rcvBuffSize];
+        byte[] rcvBuff = new byte[rcveDLen];
 
         // 送受信
         sDataSize = sendDLen + 16;
@@ -2771,8 +2745,7 @@ public class DlgDownload : System.Windows.Forms.Form{
         int rcveDLen   = 0x14;
         int sDataSize   = 0;
         
-        int rcvBuffSize = rcveDLen;
-        byte[] rcvBuff = new byte[rcvBuffSize];
+        byte[] rcvBuff = new byte[rcveDLen];
 
         // 送受信
         sDataSize = sendDLen + 16;
@@ -2805,8 +2778,7 @@ public class DlgDownload : System.Windows.Forms.Form{
         int rcveDLen   = 0x14;
         int sDataSize   = 0;
         
-        int rcvBuffSize = rcveDLen;
-        byte[] rcvBuff = new byte[rcvBuffSize];
+        byte[] rcvBuff = new byte[rcveDLen];
         
         // 送受信
         sDataSize = sendDLen + 16;
@@ -2901,7 +2873,7 @@ public class DlgDownload : System.Windows.Forms.Form{
                     }
                 }
             }catch(System.Exception e){
-                this.Invoke(ldlg, new object[]{e.Message.ToString()});
+                this.Invoke(ldlg, new object[]{e.Message});
                 stat    = SENDandRECV_RES_RFAILURE;
             }
         }
@@ -2945,8 +2917,7 @@ public class DlgDownload : System.Windows.Forms.Form{
         int rcveDLen   = 0x14;
         int sDataSize   = 0;
         
-        int rcvBuffSize = rcveDLen;
-        byte[] rcvBuff = new byte[rcvBuffSize];
+        byte[] rcvBuff = new byte[rcveDLen];
 
         // 送受信
         sDataSize = sendDLen + 16;
@@ -2975,8 +2946,7 @@ public class DlgDownload : System.Windows.Forms.Form{
         int rcveDLen   = 0x14;
         int sDataSize   = 0;
         
-        int rcvBuffSize = rcveDLen;
-        byte[] rcvBuff = new byte[rcvBuffSize];
+        byte[] rcvBuff = new byte[rcveDLen];
 
         // 送受信
         sDataSize = sendDLen + 16;
@@ -3012,8 +2982,7 @@ public class DlgDownload : System.Windows.Forms.Form{
         int rcveDLen   = 0x14;
         int sDataSize   = 0;
         
-        int rcvBuffSize = rcveDLen;
-        byte[] rcvBuff = new byte[rcvBuffSize];
+        byte[] rcvBuff = new byte[rcveDLen];
 
         // 送受信
         sDataSize = sendDLen + 16;
@@ -3048,8 +3017,7 @@ public class DlgDownload : System.Windows.Forms.Form{
         int rcveDLen   = 0x14;
         int sDataSize   = 0;
         
-        int rcvBuffSize = rcveDLen;
-        byte[] rcvBuff = new byte[rcvBuffSize];
+        byte[] rcvBuff = new byte[rcveDLen];
         
         // 送受信
         sDataSize = sendDLen + 16;
@@ -3142,7 +3110,7 @@ public class DlgDownload : System.Windows.Forms.Form{
                     }
                 }
             }catch(System.Exception e){
-                this.Invoke(ldlg, new object[]{e.Message.ToString()});
+                this.Invoke(ldlg, new object[]{e.Message});
                 stat    = SENDandRECV_RES_RFAILURE;
             }
         }
@@ -3184,8 +3152,7 @@ public class DlgDownload : System.Windows.Forms.Form{
         int rcveDLen   = 0x14;
         int sDataSize   = 0;
         
-        int rcvBuffSize = rcveDLen;
-        byte[] rcvBuff = new byte[rcvBuffSize];
+        byte[] rcvBuff = new byte[rcveDLen];
 
         // 送受信
         sDataSize = sendDLen + 16;
@@ -3213,8 +3180,7 @@ public class DlgDownload : System.Windows.Forms.Form{
         int rcveDLen   = 0x14;
         int sDataSize   = 0;
         
-        int rcvBuffSize = rcveDLen;
-        byte[] rcvBuff = new byte[rcvBuffSize];
+        byte[] rcvBuff = new byte[rcveDLen];
 
         // 送受信
         sDataSize = sendDLen + 16;
@@ -3561,9 +3527,7 @@ public class DlgDownload : System.Windows.Forms.Form{
         // オープン状態かどうか
         if (_isOpenProject) {
             // オープン状態
-            string VersionFullString = CommonUtil.GetVersionFullString();
-            string joint = " - ";
-            t = _title + " " + VersionFullString + joint + Path.GetFileName(textIspFile.Text);
+            t = _title + " " + CommonUtil.GetVersionFullString() + " - " + Path.GetFileName(textIspFile.Text);
         } else {
             // 通常のタイトル
             t = _title + " " + CommonUtil.GetVersionFullString();

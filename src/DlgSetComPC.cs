@@ -156,7 +156,7 @@ namespace BelvaVex
                 {
                     // The error text is set before parsing so that the catch block can show it.
                     strErr = MessageTable.GetMessage("ERR_50_0000");
-                    IPAddress ip = IPAddress.Parse(strTemp);
+                    IPAddress.Parse(strTemp);
                 }
                 catch
                 {
