@@ -1333,7 +1333,7 @@ public class DlgDownload : System.Windows.Forms.Form{
                 p_Seq++;
                 // A resend request ('r') only reads again. It does not resend the packet. This
                 // happens at most 3 times before the retry result is returned.
-                while(retryCnt < 3){
+                while(retryCnt < RETRYCNTMAX){
                     if(DownloadUtil.RecvData(portParam, ref p_rcvBuff, p_rOffset, p_rSize, p_TimeOut, ref cancelFlag, ref cancelTrns) != DownloadUtil.ErrorCode.NORMAL){
                         if(cancelFlag){
                             ret = SENDandRECV_RES_CANCEL;
@@ -1394,7 +1394,7 @@ public class DlgDownload : System.Windows.Forms.Form{
             }
             if(ret == SENDandRECV_RES_NORMAL){
                 int retryCnt = 0;
-                while(retryCnt < 3){
+                while(retryCnt < RETRYCNTMAX){
                     if(DownloadUtil.RecvData(portParam, ref p_rcvBuff, p_TimeOut, ref cancelFlag, ref cancelTrns) != DownloadUtil.ErrorCode.NORMAL){
                         if(cancelFlag){
                             ret = SENDandRECV_RES_CANCEL;
@@ -1449,7 +1449,7 @@ public class DlgDownload : System.Windows.Forms.Form{
         try{
             // The whole send and receive is repeated up to 3 times. It stops early on success or
             // on cancel.
-            while(retryCnt < 3){
+            while(retryCnt < RETRYCNTMAX){
                 DownloadUtil.RecvBuffClear(portParam);
                 byte[] sendBuff = CreateSendDataHost(msgType, seq, sendData);
                 if(!DownloadUtil.SendData(portParam, sendBuff, 0, sendBuff.Length, ref cancelFlag, ref cancelTrns)){
@@ -2589,7 +2589,7 @@ public class DlgDownload : System.Windows.Forms.Form{
         int Nsqno  = (pSendSeqNum - 1);
         int ss   = 1;
         int ng   = 2;
-        int stat = 0;
+        int stat = SENDandRECV_RES_NORMAL;
         
         this.Invoke(spdlg, new object[]{1});
         this.Invoke(ppdlg, new object[]{0});
@@ -2605,7 +2605,7 @@ public class DlgDownload : System.Windows.Forms.Form{
         // ng starts at 2, and the device keeps reporting 2 while the erase runs. Any other value
         // ends the loop, and a negative value is turned into NACK below. Progress frames are
         // expected with the sequence number of the request just sent (pSendSeqNum - 1).
-        while(ng == 2 && stat == 0){
+        while(ng == 2 && stat == SENDandRECV_RES_NORMAL){
             try{
                 // 受信
                 ret = DownloadUtil.RecvData(portParam, ref rBuff, 0, rBuffSize, T_O_INACC, ref cancelFlag, ref cancelTrns);
@@ -2819,7 +2819,7 @@ public class DlgDownload : System.Windows.Forms.Form{
         int Nsqno  = (pSendSeqNum - 1);
         int ss   = 1;
         int ng   = 2;
-        int stat = 0;
+        int stat = SENDandRECV_RES_NORMAL;
 
         pDlFlag  = 0;
         
@@ -2836,7 +2836,7 @@ public class DlgDownload : System.Windows.Forms.Form{
         
         // This follows the same rule as the erase loop. Writing can take much longer, so each
         // frame waits up to T_O_INACC_W (80 s).
-        while(ng == 2 && stat == 0) {
+        while(ng == 2 && stat == SENDandRECV_RES_NORMAL) {
             try{
                 // 受信
                 ret = DownloadUtil.RecvData(portParam, ref rBuff, 0, rBuffSize, T_O_INACC_W, ref cancelFlag, ref cancelTrns);
@@ -3058,7 +3058,7 @@ public class DlgDownload : System.Windows.Forms.Form{
         int Nsqno  = (pSendSeqNum - 1);
         int ss   = 1;
         int ng   = 2;
-        int stat = 0;
+        int stat = SENDandRECV_RES_NORMAL;
 
         pDlFlag  = 0;
         
@@ -3073,7 +3073,7 @@ public class DlgDownload : System.Windows.Forms.Form{
         int rBuffSize = 28;     // バッファサイズ
         byte[] rBuff = new byte[rBuffSize];
         
-        while(ng == 2 && stat == 0) {
+        while(ng == 2 && stat == SENDandRECV_RES_NORMAL) {
             try{
                 // 受信
                 ret = DownloadUtil.RecvData(portParam, ref rBuff, 0, rBuffSize, T_O_INACC_W, ref cancelFlag, ref cancelTrns);
@@ -3271,11 +3271,11 @@ public class DlgDownload : System.Windows.Forms.Form{
 
             // HW情報収集
             if(ret == SENDandRECV_RES_NORMAL) {
-                // ret is seeded with 3 (receive timeout) so the loop runs at least once. It
-                // repeats on receive timeout (3) or resend request (7), with no limit, restarting
-                // the sequence at 1 on each try.
-                ret = 3;        // 受信タイムアウト/再送要求の間は繰り返す
-                while (3 == ret || 7 == ret) {
+                // ret is seeded with a receive timeout so the loop runs at least once. It repeats
+                // on receive timeout or resend request, with no limit, restarting the sequence at
+                // 1 on each try.
+                ret = SENDandRECV_RES_RTIMEOUT;        // 受信タイムアウト/再送要求の間は繰り返す
+                while (SENDandRECV_RES_RTIMEOUT == ret || SENDandRECV_RES_RETRY == ret) {
                     pSendSeqNum = 1;
                     ret = HardwareProc(ldlg, ref pSendSeqNum);
                     if (ret == SENDandRECV_RES_NORMAL) {
