@@ -132,7 +132,7 @@ namespace BelvaVex
         /// <param name="e"></param>
         private void btnSelect_Click(object sender, EventArgs e)
         {
-            // クラスのオブジェクト化（ステップ２）
+            // クラスのオブジェクト化
             DL_DataManage dataMng = DL_DataManage.getInstance();
 
             // blCheckIP records whether the four boxes form a parsable address. It decides whether
